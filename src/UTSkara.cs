@@ -336,10 +336,17 @@ namespace DRAVALIN.Device
                 XmlElement pElement = m_Element as XmlElement;
                 if (null != pElement)
                 {
-                    // Settings are written into the "SpecificAtt" child of the device element.
-                    // Only an XmlElement configuration is written here.
-                    pElement = pElement.SelectSingleNode("SpecificAtt") as XmlElement;
+                    // Settings are written into the device element itself, where LoadSetting
+                    // reads them.
                     UpdateSpecificAttribute(pElement);
+                }
+                else
+                {
+                    XElement xElement = m_Element as XElement;
+                    if (null != xElement)
+                    {
+                        UpdateSpecificAttribute(xElement);
+                    }
                 }
             }
         }
@@ -481,6 +488,7 @@ namespace DRAVALIN.Device
                 {
                     Monitor.Enter(m_SerialPort);
                     m_Done = false;
+                    m_Command = true;
                     m_SerialPort.Send(string.Format("ZDown,{0}" + "<EOF>", sDist));
                     Monitor.Exit(m_SerialPort);
                 }
@@ -782,6 +790,7 @@ namespace DRAVALIN.Device
             set
             {
                 m_SerialPort.ReadTimeOut = value;
+                m_ReadTimeout = value;
             }
         }
         /// <summary>
