@@ -146,15 +146,14 @@ namespace DRAVALIN.Connect
             byte[] pBuffer = new byte[256];
             while (m_bReading)
             {
-                int iCount = 0;
                 try
                 {
-                    iCount = m_SerialPort.Read(pBuffer, 0, pBuffer.Length);
+                    int iCount = m_SerialPort.Read(pBuffer, 0, pBuffer.Length);
+                    m_Received += m_SerialPort.Encoding.GetString(pBuffer, 0, iCount);
                 }
                 catch (TimeoutException)
                 {
                 }
-                m_Received += m_SerialPort.Encoding.GetString(pBuffer, 0, iCount);
                 int iEnd = m_Received.IndexOf(m_SerialPort.NewLine);
                 while (0 <= iEnd)
                 {
