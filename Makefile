@@ -3,6 +3,8 @@
 MODEM_LINES := $(CURDIR)/stubs/modemlines.so
 ARM := $(CURDIR)/stubs/skara-arm
 EXAMPLE_PORT := /tmp/skara-arm
+# Mono opens the display, closes it and opens it again: the server must not reset in between.
+XVFB := xvfb-run -a -s -noreset
 
 .PHONY: test example
 
@@ -13,11 +15,11 @@ $(ARM): stubs/skara_arm.c
 	gcc -o $@ $< -lutil
 
 test: $(MODEM_LINES) $(ARM)
-	LD_PRELOAD=$(MODEM_LINES) xvfb-run -a dotnet test tests
+	LD_PRELOAD=$(MODEM_LINES) $(XVFB) dotnet test tests
 
 example: $(MODEM_LINES) $(ARM)
 	dotnet build example
 	rm -f $(EXAMPLE_PORT)
 	$(ARM) $(EXAMPLE_PORT) & trap 'kill $$!' EXIT; \
 	while [ ! -e $(EXAMPLE_PORT) ]; do sleep 0.1; done; \
-	LD_PRELOAD=$(MODEM_LINES) $(if $(DISPLAY),,xvfb-run -a) mono example/bin/Debug/net48/SkaraExample.exe example/skara.xml
+	LD_PRELOAD=$(MODEM_LINES) $(if $(DISPLAY),,$(XVFB)) mono example/bin/Debug/net48/SkaraExample.exe example/skara.xml
