@@ -2,6 +2,7 @@ using DRAVALIN.Connect;
 using DRAVALIN.CommonUtility;
 using DRAVALIN.Diagnostics;
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Xml;
 using System.Xml.Linq;
@@ -395,7 +396,7 @@ namespace DRAVALIN.Device
 
         /// <summary>
         /// With bDown false, only the box number is sent. Otherwise the four shift offsets follow,
-        /// formatted with the current culture. For example, Box(3) sends
+        /// formatted with a decimal point whatever the culture. For example, Box(3) sends
         /// "Box,3,0,0,0,0&lt;EOF&gt;".
         /// </summary>
         public void Box(int iBox, bool bDown = true,
@@ -411,7 +412,7 @@ namespace DRAVALIN.Device
                     if (bDown == false)
                         m_SerialPort.Send(string.Format("BDox,{0}" + "<EOF>", iBox));
                     else
-                        m_SerialPort.Send(string.Format("Box,{0},{1},{2},{3},{4}" + "<EOF>", iBox,
+                        m_SerialPort.Send(string.Format(CultureInfo.InvariantCulture, "Box,{0},{1},{2},{3},{4}" + "<EOF>", iBox,
                             shiftx , shifty , shiftz , shiftc));
                     Monitor.Exit(m_SerialPort);
                 }
@@ -619,7 +620,7 @@ namespace DRAVALIN.Device
                     m_ReadTimeout = Convert.ToInt32(pXmlElement.GetAttribute(ELEMENT_SPECIFICATT_READTIMEOUT));
                     // PosRatio is optional. Without it the ratio falls back to 1.0, which Ration
                     // exposes.
-                    if (pXmlElement.HasAttribute(ELEMENT_SPECIFICATT_POSRATION)) m_Ration = Convert.ToDouble(pXmlElement.GetAttribute(ELEMENT_SPECIFICATT_POSRATION));
+                    if (pXmlElement.HasAttribute(ELEMENT_SPECIFICATT_POSRATION)) m_Ration = Convert.ToDouble(pXmlElement.GetAttribute(ELEMENT_SPECIFICATT_POSRATION), CultureInfo.InvariantCulture);
                     else m_Ration = 1.0;
                     bResult = true;
                 }
@@ -671,7 +672,7 @@ namespace DRAVALIN.Device
                     // The XElement is converted to an XmlElement only to test whether PosRatio is
                     // present. The value itself is still read from the XElement.
                     XmlElement pElement = this.XtoXml(pXElement);
-                    if (pElement.HasAttribute(ELEMENT_SPECIFICATT_POSRATION)) m_Ration = Convert.ToDouble(pXElement.Attribute(ELEMENT_SPECIFICATT_POSRATION).Value);
+                    if (pElement.HasAttribute(ELEMENT_SPECIFICATT_POSRATION)) m_Ration = Convert.ToDouble(pXElement.Attribute(ELEMENT_SPECIFICATT_POSRATION).Value, CultureInfo.InvariantCulture);
                     else m_Ration = 1.0;
                     bResult = true;
                 }

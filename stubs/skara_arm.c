@@ -3,7 +3,8 @@
  * Usage: skara-arm LINK. It opens a pseudo-terminal and links it at LINK, the COMPort setting.
  * It prints each command it receives (each ends in "<EOF>"), answers each command it knows with
  * the line "DONE", answers GetSpeed with "spd=N" first, N the last AllSpeed value, and stays
- * silent on a command that it does not know or whose arguments are not all numbers.
+ * silent on a command that it does not know, or whose arguments are not all numbers or not as
+ * many as the command takes.
  */
 #include <pty.h>
 #include <stdio.h>
@@ -12,20 +13,25 @@
 #include <termios.h>
 #include <unistd.h>
 
-static const char *known[] = { "HOME", "GetSpeed", "Box", "BDox", "Table", "TDable", "Align",
-    "ADlign", "AllSpeed", "ZDown", "ZUp", "XShift", "YShift", "Stop", NULL };
+static const struct { const char *name; int arguments; } known[] = { { "HOME", 0 },
+    { "GetSpeed", 0 }, { "Box", 5 }, { "BDox", 1 }, { "Table", 1 }, { "TDable", 1 }, { "Align", 1 },
+    { "ADlign", 1 }, { "AllSpeed", 1 }, { "ZDown", 1 }, { "ZUp", 1 }, { "XShift", 1 },
+    { "YShift", 1 }, { "Stop", 0 }, { NULL, 0 } };
 static int speed = 100;
 
-static int numbers_only(char *arguments)
+/* The number of arguments, or -1 where one is not a number. */
+static int count_numbers(char *arguments)
 {
     char *argument, *end;
+    int count = 0;
 
-    for (argument = strtok(arguments, ","); argument; argument = strtok(NULL, ",")) {
+    for (argument = arguments ? strtok(arguments, ",") : NULL; argument; argument = strtok(NULL, ",")) {
         strtod(argument, &end);
         if (end == argument || *end)
-            return 0;
+            return -1;
+        count++;
     }
-    return 1;
+    return count;
 }
 
 static void answer(int port, char *command)
@@ -36,9 +42,9 @@ static void answer(int port, char *command)
     printf("received: %s\n", command);
     if (arguments)
         *arguments++ = 0;
-    for (i = 0; known[i] && strcmp(known[i], command); i++)
+    for (i = 0; known[i].name && strcmp(known[i].name, command); i++)
         ;
-    if (!known[i] || (arguments && !numbers_only(arguments)))
+    if (!known[i].name || count_numbers(arguments) != known[i].arguments)
         return;
     if (!strcmp(command, "AllSpeed") && arguments)
         speed = atoi(arguments);

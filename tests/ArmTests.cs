@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static DRAVALIN.Device.Tests.SkaraTestSupport;
@@ -68,6 +70,26 @@ namespace DRAVALIN.Device.Tests
                 pSkara.GetSpeed();
                 Assert.True(WaitFor(() => pSkara.IsDone));
                 Assert.Equal(42, pSkara.Speed);
+            }
+        }
+
+        [Fact]
+        public void BoxSendsFractionalOffsetsWithAPointInACommaCulture()
+        {
+            CultureInfo pCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (UTSkara pSkara = NewConnectedSkara(m_Arm.PortName))
+                {
+                    // With commas, the arm gets seven arguments where Box takes five, and does not move.
+                    pSkara.Box(3, true, 1.5, -2.25, 0, 0);
+                    Assert.True(WaitFor(() => pSkara.IsDone));
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = pCulture;
             }
         }
 

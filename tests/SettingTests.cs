@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
 using Xunit;
@@ -29,14 +31,24 @@ namespace DRAVALIN.Device.Tests
         [InlineData(true, "", 1.0)]
         public void LoadSettingReadsTheElement(bool aXElement, string aPosRatio, double aRation)
         {
-            using (UTSkara pSkara = NewSkara(Element(aXElement, CONFIG + aPosRatio)))
+            // PosRatio keeps its decimal point on a system whose culture writes a comma.
+            CultureInfo pCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                object[] pValues = { "/dev/ttyS4", 19200, 2, 7, 2, 300 };
-                for (int i = 0; i < NAMES.Length; i++)
+                using (UTSkara pSkara = NewSkara(Element(aXElement, CONFIG + aPosRatio)))
                 {
-                    Assert.Equal(pValues[i], Get(pSkara, NAMES[i]));
+                    object[] pValues = { "/dev/ttyS4", 19200, 2, 7, 2, 300 };
+                    for (int i = 0; i < NAMES.Length; i++)
+                    {
+                        Assert.Equal(pValues[i], Get(pSkara, NAMES[i]));
+                    }
+                    Assert.Equal(aRation, pSkara.Ration);
                 }
-                Assert.Equal(aRation, pSkara.Ration);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = pCulture;
             }
         }
 
