@@ -343,10 +343,10 @@ namespace DRAVALIN.Device
                 }
                 else
                 {
-                    XElement xElement = m_Element as XElement;
-                    if (null != xElement)
+                    XElement pXElement = m_Element as XElement;
+                    if (null != pXElement)
                     {
-                        UpdateSpecificAttribute(xElement);
+                        UpdateSpecificAttribute(pXElement);
                     }
                 }
             }

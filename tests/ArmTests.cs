@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static DRAVALIN.Device.Tests.SkaraTestSupport;
@@ -76,9 +74,7 @@ namespace DRAVALIN.Device.Tests
         [Fact]
         public void BoxSendsFractionalOffsetsWithAPointInACommaCulture()
         {
-            CultureInfo pCulture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try
+            InCommaCulture(delegate
             {
                 using (UTSkara pSkara = NewConnectedSkara(m_Arm.PortName))
                 {
@@ -86,11 +82,7 @@ namespace DRAVALIN.Device.Tests
                     pSkara.Box(3, true, 1.5, -2.25, 0, 0);
                     Assert.True(WaitFor(() => pSkara.IsDone));
                 }
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = pCulture;
-            }
+            });
         }
 
         [Fact]

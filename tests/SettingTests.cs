@@ -1,5 +1,3 @@
-using System.Globalization;
-using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
 using Xunit;
@@ -32,9 +30,7 @@ namespace DRAVALIN.Device.Tests
         public void LoadSettingReadsTheElement(bool aXElement, string aPosRatio, double aRation)
         {
             // PosRatio keeps its decimal point on a system whose culture writes a comma.
-            CultureInfo pCulture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try
+            InCommaCulture(delegate
             {
                 using (UTSkara pSkara = NewSkara(Element(aXElement, CONFIG + aPosRatio)))
                 {
@@ -45,11 +41,7 @@ namespace DRAVALIN.Device.Tests
                     }
                     Assert.Equal(aRation, pSkara.Ration);
                 }
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = pCulture;
-            }
+            });
         }
 
         [Theory]

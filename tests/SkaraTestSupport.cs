@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Xml;
@@ -62,6 +63,23 @@ namespace DRAVALIN.Device.Tests
             Assert.True(pSkara.Initiate());
             Assert.True(pSkara.Connect());
             return pSkara;
+        }
+
+        /// <summary>
+        /// Runs the test on a system whose culture writes a decimal comma.
+        /// </summary>
+        public static void InCommaCulture(Action aTest)
+        {
+            CultureInfo pCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                aTest();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = pCulture;
+            }
         }
 
         public static bool WaitFor(Func<bool> aCondition)
