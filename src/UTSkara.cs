@@ -692,12 +692,12 @@ namespace DRAVALIN.Device
             if (pXElement == null)
                 return null;
             XmlElement returnVal = null;
-            System.Xml.XmlReader xmlReader = null;
+            XmlReader xmlReader = null;
             try
             {
                 xmlReader = pXElement.CreateReader();
-                System.Xml.XmlDocument xdoc = new System.Xml.XmlDocument();
-                returnVal = xdoc.ReadNode(pXElement.CreateReader()) as XmlElement;
+                XmlDocument xdoc = new XmlDocument();
+                returnVal = xdoc.ReadNode(xmlReader) as XmlElement;
             }
             catch
             {
