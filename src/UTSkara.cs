@@ -34,7 +34,7 @@ namespace DRAVALIN.Device
         private readonly string ELEMENT_SPECIFICATT_DATABITS = "DataBits";
         private readonly string ELEMENT_SPECIFICATT_STOPBITS = "StopBits";
         private readonly string ELEMENT_SPECIFICATT_READTIMEOUT = "ReadTimeout";
-        private readonly string ELEMENT_SPECIFICATT_POSRATION = "PosRatio";
+        private readonly string ELEMENT_SPECIFICATT_POSRATIO = "PosRatio";
         private SkaraSettingForm m_SettingForm;
         protected string m_ReadData = "";
         public virtual string ReadData
@@ -305,7 +305,7 @@ namespace DRAVALIN.Device
                 XmlElement pElement = m_Element as XmlElement;
                 if (null != pElement)
                 {
-                    // Initilal Settings
+                    // Initial Settings
                     LoadSpecificAttribute(pElement);
                 }
                 else
@@ -313,7 +313,7 @@ namespace DRAVALIN.Device
                     XElement xElement = m_Element as XElement;
                     if (null != xElement)
                     {
-                        // Initilal Settings
+                        // Initial Settings
                         LoadSpecificAttribute(xElement);
                     }
                 }
@@ -463,7 +463,7 @@ namespace DRAVALIN.Device
         /// <summary>
         /// One speed value is sent for the whole device.
         /// </summary>
-        public void AllSpeed(int Speed)
+        public void AllSpeed(int iSpeed)
         {
             if (null != m_SerialPort)
             {
@@ -472,7 +472,7 @@ namespace DRAVALIN.Device
                     Monitor.Enter(m_SerialPort);
                     m_Done = false;
                     m_Command = true;
-                    m_SerialPort.Send(string.Format("AllSpeed,{0}" + "<EOF>", Speed));
+                    m_SerialPort.Send(string.Format("AllSpeed,{0}" + "<EOF>", iSpeed));
                     Monitor.Exit(m_SerialPort);
                 }
             }
@@ -571,8 +571,8 @@ namespace DRAVALIN.Device
             // or the index and the integer conversion throw here.
             if (aMessage.Contains("spd"))
             {
-                String[] arrays = aMessage.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
-                m_Speed = Convert.ToInt32(arrays[1]);
+                String[] sParts = aMessage.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                m_Speed = Convert.ToInt32(sParts[1]);
      
             }
             // A reply containing "DONE" ends the current command. IsDone turns true and IsCommand
@@ -620,7 +620,7 @@ namespace DRAVALIN.Device
                     m_ReadTimeout = Convert.ToInt32(pXmlElement.GetAttribute(ELEMENT_SPECIFICATT_READTIMEOUT));
                     // PosRatio is optional. Without it the ratio falls back to 1.0, which Ration
                     // exposes.
-                    if (pXmlElement.HasAttribute(ELEMENT_SPECIFICATT_POSRATION)) m_Ration = Convert.ToDouble(pXmlElement.GetAttribute(ELEMENT_SPECIFICATT_POSRATION), CultureInfo.InvariantCulture);
+                    if (pXmlElement.HasAttribute(ELEMENT_SPECIFICATT_POSRATIO)) m_Ration = Convert.ToDouble(pXmlElement.GetAttribute(ELEMENT_SPECIFICATT_POSRATIO), CultureInfo.InvariantCulture);
                     else m_Ration = 1.0;
                     bResult = true;
                 }
@@ -672,7 +672,7 @@ namespace DRAVALIN.Device
                     // The XElement is converted to an XmlElement only to test whether PosRatio is
                     // present. The value itself is still read from the XElement.
                     XmlElement pElement = this.XtoXml(pXElement);
-                    if (pElement.HasAttribute(ELEMENT_SPECIFICATT_POSRATION)) m_Ration = Convert.ToDouble(pXElement.Attribute(ELEMENT_SPECIFICATT_POSRATION).Value, CultureInfo.InvariantCulture);
+                    if (pElement.HasAttribute(ELEMENT_SPECIFICATT_POSRATIO)) m_Ration = Convert.ToDouble(pXElement.Attribute(ELEMENT_SPECIFICATT_POSRATIO).Value, CultureInfo.InvariantCulture);
                     else m_Ration = 1.0;
                     bResult = true;
                 }
